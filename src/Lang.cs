@@ -30,7 +30,7 @@ namespace FlashlightFocus
         private static readonly string[] SecFocus   = { "2.Focus",          "2.聚焦"    };
 
         /// <summary>
-        /// Each Id must match a key in LangHost.Legacy and a LangHost.B call; Find returns null for
+        /// Each Id must match a key in LangHost.Legacy and a LangHost.Bind call; Find returns null for
         /// an unknown Id.
         /// </summary>
         internal static readonly Row[] Rows =

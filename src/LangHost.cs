@@ -10,7 +10,7 @@ namespace FlashlightFocus
     // Owns the [0.Language] entry, the en/zh bilingual bindings, and live language switching.
     internal static class LangHost
     {
-        private static ConfigFile _c;
+        private static ConfigFile _config;
         private static readonly Dictionary<string, ConfigEntryBase> Map = new Dictionary<string, ConfigEntryBase>();
         /// <summary>
         /// -1 until Init runs; Tick does not check for a change before then.
@@ -38,12 +38,12 @@ namespace FlashlightFocus
             { "invert", "InvertScroll" },
         };
 
-        public static void Init(ConfigFile c)
+        public static void Init(ConfigFile config)
         {
-            _c = c;
+            _config = config;
 
             // Default to Auto (follow game language, English if unsupported).
-            Lang.Cur = c.Bind("0.Language", "Language", "Auto",
+            Lang.Cur = config.Bind("0.Language", "Language", "Auto",
                 new ConfigDescription("Auto = follow the game language (English if unsupported) / 自动 = 跟随游戏语言（不支持则用英文）",
                     new AcceptableValueList<string>(Lang.Options)));
             Lang.Cur.SettingChanged += (s, e) => Apply();
@@ -53,15 +53,15 @@ namespace FlashlightFocus
 
         // Binds a setting under the names of the current language and remembers it, so that
         // its Definition and Description can be re-pointed when the language changes.
-        public static ConfigEntry<T> B<T>(string id, T def, AcceptableValueBase range = null)
+        public static ConfigEntry<T> Bind<T>(string id, T def, AcceptableValueBase range = null)
         {
             var r = Lang.Find(id);
             // The language is read once, so the section, name and description all come from the
             // same language.
-            int k = Lang.Idx;
+            int idx = Lang.Idx;
             string saved = FindSaved(r);
             // Bind under a new name starts at its default; the saved text is applied right after.
-            var e = _c.Bind<T>(r.Sec[k], r.Name[k], def, new ConfigDescription(r.Desc[k], range));
+            var e = _config.Bind<T>(r.Sec[idx], r.Name[idx], def, new ConfigDescription(r.Desc[idx], range));
             // Map is keyed by Id, so Apply can look up each row again later.
             Map[id] = e;
 
@@ -75,7 +75,7 @@ namespace FlashlightFocus
         {
             try
             {
-                var orphaned = GetMember(_c, "OrphanedEntries") as IDictionary;
+                var orphaned = GetMember(_config, "OrphanedEntries") as IDictionary;
                 if (orphaned == null) return null;
 
                 string saved = null;
@@ -113,10 +113,10 @@ namespace FlashlightFocus
         {
             try
             {
-                var orphaned = GetMember(_c, "OrphanedEntries") as IDictionary;
+                var orphaned = GetMember(_config, "OrphanedEntries") as IDictionary;
                 // Clearing orphans means the old names are not written back by Save.
                 if (orphaned != null) orphaned.Clear();
-                _c.Save();
+                _config.Save();
             }
             catch (Exception e) { Plugin.Log.LogWarning("Config cleanup: " + e.Message); }
         }
@@ -141,7 +141,7 @@ namespace FlashlightFocus
         // Everything goes through reflection on the compiler-generated backing fields.
         private static void Apply()
         {
-            if (_c == null) return;
+            if (_config == null) return;
             try
             {
                 int idx = Lang.Idx;
@@ -163,7 +163,7 @@ namespace FlashlightFocus
 
                 // Rebuild the table from the retargeted entries, keeping the language
                 // entry itself, so Entries and everything reading it see one consistent file.
-                var entries = GetMember(_c, "Entries") as IDictionary;
+                var entries = GetMember(_config, "Entries") as IDictionary;
                 if (entries != null)
                 {
                     // The table is keyed by the old definitions, so it is cleared and rebuilt
@@ -175,10 +175,10 @@ namespace FlashlightFocus
                 }
                 else Plugin.Log.LogWarning("ConfigFile.Entries not found, config menu texts may not switch");
 
-                var orphaned = GetMember(_c, "OrphanedEntries") as IDictionary;
+                var orphaned = GetMember(_config, "OrphanedEntries") as IDictionary;
                 if (orphaned != null) orphaned.Clear();
 
-                _c.Save();
+                _config.Save();
                 // The menu refresh is delayed by 0.15 s and runs from Tick.
                 _refreshAt = Time.unscaledTime + 0.15f;
                 // idx + 1 converts the language index back to its Options label.

@@ -33,22 +33,22 @@ namespace FlashlightFocus
         {
             Log = Logger;
 
-            // Init must run before any B call: it sets the config file and the language that B
+            // Init must run before any Bind call: it sets the config file and the language that Bind
             // binds under.
             LangHost.Init(Config);
-            Enabled     = LangHost.B("enabled",     true);
-            FocusKey    = LangHost.B("focuskey",    KeyCode.E);
-            ToggleKey   = LangHost.B("togglekey",   KeyCode.X);
-            ShowToast   = LangHost.B("showtoast",   true);
-            ShowHud     = LangHost.B("showhud",     true);
+            Enabled     = LangHost.Bind("enabled",     true);
+            FocusKey    = LangHost.Bind("focuskey",    KeyCode.E);
+            ToggleKey   = LangHost.Bind("togglekey",   KeyCode.X);
+            ShowToast   = LangHost.Bind("showtoast",   true);
+            ShowHud     = LangHost.Bind("showhud",     true);
             // 0 is allowed as the vanilla-width marker, which is why the range starts at 0 and not
             // at 1.
-            FocusAngle  = LangHost.B("focusangle",  0f,   new AcceptableValueRange<float>(0f, 179f));
-            Step        = LangHost.B("step",        2.5f, new AcceptableValueRange<float>(0.5f, 20f));
-            MinAngle    = LangHost.B("min",         8f,   new AcceptableValueRange<float>(1f, 179f));
-            MaxAngle    = LangHost.B("max",         120f, new AcceptableValueRange<float>(1f, 179f));
-            InvertScroll= LangHost.B("invert",      false);
-            // Must follow every B call, since each one still reads the orphaned values that Finish
+            FocusAngle  = LangHost.Bind("focusangle",  0f,   new AcceptableValueRange<float>(0f, 179f));
+            Step        = LangHost.Bind("step",        2.5f, new AcceptableValueRange<float>(0.5f, 20f));
+            MinAngle    = LangHost.Bind("min",         8f,   new AcceptableValueRange<float>(1f, 179f));
+            MaxAngle    = LangHost.Bind("max",         120f, new AcceptableValueRange<float>(1f, 179f));
+            InvertScroll= LangHost.Bind("invert",      false);
+            // Must follow every Bind call, since each one still reads the orphaned values that Finish
             // clears.
             LangHost.Finish();
 
