@@ -101,7 +101,7 @@ namespace FlashlightFocus
             {
                 _gameAt = Time.unscaledTime;
                 // Any failure or null code falls back to English.
-                try { _gameCode = ((SemiFunc.LocaleGetCode()) ?? "en").ToLowerInvariant(); }
+                try { _gameCode = (SemiFunc.LocaleGetCode() ?? "en").ToLowerInvariant(); }
                 catch { _gameCode = "en"; }
             }
             // Any zh variant, such as zh-cn or zh-tw, picks Chinese.

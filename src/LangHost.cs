@@ -171,7 +171,7 @@ namespace FlashlightFocus
                     entries.Clear();
                     foreach (var e in Map.Values) entries[e.Definition] = e;
                     // The language entry is not in Map, so it is added back on its own.
-                    entries[((ConfigEntryBase)Lang.Cur).Definition] = Lang.Cur;
+                    entries[Lang.Cur.Definition] = Lang.Cur;
                 }
                 else Plugin.Log.LogWarning("ConfigFile.Entries not found, config menu texts may not switch");
 
