@@ -59,7 +59,7 @@ namespace FlashlightFocus
             _harmony = new Harmony(Guid);
             _harmony.PatchAll(typeof(Patches));
 
-            Log.LogInfo("Flashlight Focus 1.0.0 loaded");
+            Log.LogInfo("Flashlight Focus " + Version + " loaded");
         }
 
         private static void OnEnabledChanged(object sender, EventArgs e)
