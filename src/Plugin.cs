@@ -148,8 +148,8 @@ namespace FlashlightFocus
         private static void DrawToast(string text)
         {
             var style = new GUIStyle(GUI.skin.label) { fontSize = 22, alignment = TextAnchor.MiddleCenter, fontStyle = FontStyle.Bold };
-            var shadow = new Rect(0, Screen.height * 0.2f, Screen.width, 40);
-            DrawLabel(shadow, text, style, Color.white);
+            var rect = new Rect(0, Screen.height * 0.2f, Screen.width, 40);
+            DrawLabel(rect, text, style, Color.white);
         }
 
         // A card-style indicator shown while the wheel is being used: a title and value line
