@@ -221,14 +221,14 @@ namespace FlashlightFocus
             try
             {
                 var apiType  = FindType("MenuLib.MenuAPI");
-                var lockType = FindType("REPOConfig.ConfigMenu");
+                var configMenuType = FindType("REPOConfig.ConfigMenu");
                 // Does nothing if either menu library is not loaded.
-                if (apiType == null || lockType == null) return;
+                if (apiType == null || configMenuType == null) return;
 
-                var lockF = lockType.GetField("hasPopupMenuOpened", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
-                if (lockF != null)
+                var popupField = configMenuType.GetField("hasPopupMenuOpened", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+                if (popupField != null)
                 {
-                    object v = lockF.GetValue(null);
+                    object v = popupField.GetValue(null);
                     // A non-bool or missing flag is treated as open.
                     if (v is bool && !(bool)v) return;   // menu closed -> nothing to do
                 }
@@ -236,7 +236,7 @@ namespace FlashlightFocus
                 var closeM = apiType.GetMethod("CloseAllPagesAddedOnTop", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, null, Type.EmptyTypes, null);
                 if (closeM != null) closeM.Invoke(null, null);
 
-                var rebuildM = lockType.GetMethod("CreateModMenu", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, null, Type.EmptyTypes, null);
+                var rebuildM = configMenuType.GetMethod("CreateModMenu", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, null, Type.EmptyTypes, null);
                 if (rebuildM != null) rebuildM.Invoke(null, null);
             }
             catch (Exception e) { Plugin.Log.LogWarning("Menu refresh: " + e.Message); }
